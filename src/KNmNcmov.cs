@@ -27,14 +27,14 @@ namespace KNmNcmovBD
         public KNmNcmov() { }
         /// <summary>
         /// Rebuilds the channel from the address values saved by Set_Appserver, then repeats the
-        /// login with the input saved by the last ProgramLogin call. Only a return of 1 stops the
-        /// retry with a COM error. ProgramLogin returns 0 on its own connection failure, so the
-        /// caller then retries on the new channel anyway.
+        /// login with the input saved by the last ProgramLogin call. A login that fails (0, which
+        /// ProgramLogin also returns on its own connection failure) stops the retry with a COM
+        /// error carrying its error text.
         /// </summary>
         private void InicializaServer() 
         {
             this.Set_Appserver(this.g_valueA, this.g_valueB);
-            if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1) 
+            if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 0) 
             {
                 throw new COMException(this.g_Txterror);
             }
@@ -63,12 +63,11 @@ namespace KNmNcmovBD
             object[] param;
             if (Params is object[] && !(Params is DBNull)) param = (object[])Params;
             else { param = new object[1]; param[0] = Params; }
-            // Params is cleared to an empty string after a successful call. The caller therefore
-            // never gets the server's updated parameters back through this ref argument.
-            try { dataset = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData); Params = ""; return dataset; }
+            // After a successful call Params holds the parameters that the server handed back.
+            try { dataset = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData); Params = param; return dataset; }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException ex) { InicializaServer(); dataset = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData); Params = ""; return dataset; }
-            catch (TimeoutException ex) { InicializaServer(); dataset = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData); Params = ""; return dataset; }
+            catch (CommunicationException ex) { InicializaServer(); dataset = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData); Params = param; return dataset; }
+            catch (TimeoutException ex) { InicializaServer(); dataset = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData); Params = param; return dataset; }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
         }
         public object AS_DataRequest(string ProviderName, object Data)
