@@ -67,16 +67,21 @@ namespace AppServer
             pStError = accepted ? "" : "User " + name + " was refused";
             return accepted ? 1 : 0;
         }
-        public int Generic(object[] pDataIN, out object[] pDataOUT)
+        /// <summary>Answers with the items it got, followed by the session's user and company.</summary>
+        private int Query(string operation, object[] pDataIN, out object[] pDataOUT)
         {
-            Call("Generic", (object)pDataIN);
+            Call(operation, (object)pDataIN);
             pDataOUT = pDataIN.Concat(new object[] { user, company }).ToArray();
             return pDataIN.Length;
+        }
+        public int Generic(object[] pDataIN, out object[] pDataOUT)
+        {
+            return Query("Generic", pDataIN, out pDataOUT);
         }
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             pStError = "";
-            return Generic(pDataIN, out pDataOUT);
+            return Query("EjecutarSQL", pDataIN, out pDataOUT);
         }
         public DateTime BuscarFechaServidor()
         {
