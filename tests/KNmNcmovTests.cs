@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -102,7 +103,13 @@ public class KNmNcmovTests : IDisposable
     public void ActualizarSalidas()
     {
         Login();
-        server.ActualizarSalidas("NM001");
+        // The stand-in prints each call it gets: the program code must reach it.
+        StringWriter printed = new StringWriter();
+        TextWriter console = Console.Out;
+        Console.SetOut(printed);
+        try { server.ActualizarSalidas("NM001"); }
+        finally { Console.SetOut(console); }
+        Assert.Contains("ActualizarSalidas(NM001)", printed.ToString());
     }
 
     [Fact]
