@@ -45,11 +45,12 @@ namespace KNmNcmovBD
         {
             object dataset;
             // A null or DBNull result always becomes DBNull.Value, so the COM side gets an empty
-            // variant rather than a null reference.
+            // variant rather than a null reference. A timed-out delta may have been applied already,
+            // so it is not sent again: the session is restored and the timeout reported.
             try { dataset = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); if (dataset == null || dataset == DBNull.Value) return DBNull.Value; else return dataset; }
             catch (FaultException ex) { throw new COMException(ex.Message); }
             catch (CommunicationException ex) { InicializaServer(); dataset = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); if (dataset == null || dataset == DBNull.Value) return DBNull.Value; else return dataset; }
-            catch (TimeoutException ex) { InicializaServer(); dataset = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); if (dataset == null || dataset == DBNull.Value) return DBNull.Value; else return dataset; }
+            catch (TimeoutException ex) { InicializaServer(); throw new COMException(ex.GetType().FullName + Message); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
         }
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
@@ -194,7 +195,7 @@ namespace KNmNcmovBD
             try { object[] indata = (object[])pDataIN; object[] resp; int ret = com.EjecutarSQL(indata, out resp, out pStError); pDataOUT = resp; return ret; }
             catch (FaultException ex) { throw new COMException(ex.Message); }
             catch (CommunicationException ex) { InicializaServer(); object[] indata = (object[])pDataIN; object[] resp; int ret = com.EjecutarSQL(indata, out resp, out pStError); pDataOUT = resp; return ret; }
-            catch (TimeoutException ex) { InicializaServer(); object[] indata = (object[])pDataIN; object[] resp; int ret = com.EjecutarSQL(indata, out resp, out pStError); pDataOUT = resp; return ret; }
+            catch (TimeoutException ex) { InicializaServer(); throw new COMException(ex.GetType().FullName + "  " + this.Message); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
         }
         #endregion
@@ -204,8 +205,9 @@ namespace KNmNcmovBD
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
-            // Replaces the channel without closing the previous one. Both values are kept so that
+            // Aborts the previous channel, if any, and replaces it. Both values are kept so that
             // InicializaServer can rebuild the same channel after a failure.
+            if (this.com != null) ((IClientChannel)this.com).Abort();
             this.com = new KactusDiscovery.ServiceWrapper<KNmNcmovBD.ServiceReference.IKNmNcmovWCF>(valueA, valueB).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e) { }

@@ -8,6 +8,7 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Proxies;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using System.Threading;
 using KNmNcmovBD;
 using Xunit;
 
@@ -158,6 +159,32 @@ public class KNmNcmovTests : IDisposable
         Assert.Equal(packet, GetRecords("select", ref parameters));
     }
 
+    /// <summary>Holds up the stand-in's answer to each call, as it prints the call.</summary>
+    private class SlowConsole : StringWriter
+    {
+        public override void WriteLine(string value) { Thread.Sleep(2000); }
+    }
+
+    [Fact]
+    public void TimedOutUpdatesAreReportedAndNotSentAgain()
+    {
+        Login();
+        ((IContextChannel)Channel()).OperationTimeout = TimeSpan.FromSeconds(1);
+        object output;
+        string error;
+        TextWriter console = Console.Out;
+        Console.SetOut(new SlowConsole());
+        try
+        {
+            Assert.Equal("System.TimeoutException" + Inactivity, Assert.Throws<COMException>(() => ApplyUpdates()).Message);
+            ((IContextChannel)Channel()).OperationTimeout = TimeSpan.FromSeconds(1);
+            Assert.Equal("System.TimeoutException  " + Inactivity, Assert.Throws<COMException>(() => server.EjecutarSQL(new object[] { "update t" }, out output, out error)).Message);
+        }
+        finally { Console.SetOut(console); }
+        // Each timeout logged in again on a new channel.
+        Assert.Equal(1, server.EjecutarSQL(new object[] { "select 1" }, out output, out error));
+    }
+
     [Fact]
     public void AS_GetProviderNames()
     {
@@ -233,10 +260,7 @@ public class KNmNcmovTests : IDisposable
         Restart("ana=secret");
         object parameters = DBNull.Value;
         Assert.Equal(packet, GetRecords("select", ref parameters));
-        Restart("ana=secret");
         object output;
-        string error;
-        Assert.Equal(1, server.EjecutarSQL(new object[] { "select 1" }, out output, out error));
         // Generic and BuscarFechaServidor do not reconnect: the exception type and the inactivity text.
         Restart("ana=secret");
         Assert.Matches(@"^System\.[\w.]+Exception" + Inactivity + "$", Assert.Throws<COMException>(() => server.Generic(new object[] { "q" }, out output)).Message);
