@@ -17,8 +17,8 @@ namespace KNmNcmovBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// Text sent to the COM caller, after the exception type name, when a call fails by timeout
         /// or by lost connection.
@@ -33,7 +33,7 @@ namespace KNmNcmovBD
         /// </summary>
         private void InicializaServer() 
         {
-            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            this.Set_Appserver(this.g_host, this.g_port);
             if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 0) 
             {
                 throw new COMException(this.g_Txterror);
@@ -201,14 +201,14 @@ namespace KNmNcmovBD
         #endregion
         #endregion
         #region "Funciones para llamar al webservice"
-        public void Set_Appserver(string valueA, string valueB) 
+        public void Set_Appserver(string host, string port) 
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_host = host;
+            this.g_port = port;
             // Aborts the previous channel, if any, and replaces it. Both values are kept so that
             // InicializaServer can rebuild the same channel after a failure.
             if (this.com != null) ((IClientChannel)this.com).Abort();
-            this.com = new KactusDiscovery.ServiceWrapper<KNmNcmovBD.ServiceReference.IKNmNcmovWCF>(valueA, valueB).Channel;
+            this.com = new KactusDiscovery.ServiceWrapper<KNmNcmovBD.ServiceReference.IKNmNcmovWCF>(host, port).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e) { }
         #endregion

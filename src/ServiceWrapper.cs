@@ -8,15 +8,14 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Creates the channel to the application server whose host name is valueA and whose TCP port
-    /// is valueB, at net.tcp://valueA:valueB/{contract name}.
+    /// Creates the channel to the application server at net.tcp://host:port/{contract name}.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name));
             KnownTypesSerializer.Apply(factory.Endpoint.Contract);
             this.Channel = factory.CreateChannel();
         }
