@@ -62,7 +62,7 @@ namespace KNmNcmovBD
             if (CommandText == null) CommandText = "";
             if (Params is DBNull) Params = "";
             object[] param;
-            if (Params is object[] && !(Params is DBNull)) param = (object[])Params;
+            if (Params is object[]) param = (object[])Params;
             else { param = new object[1]; param[0] = Params; }
             // After a successful call Params holds the parameters that the server handed back.
             try { dataset = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData); Params = param; return dataset; }
@@ -130,8 +130,8 @@ namespace KNmNcmovBD
             g_data_in = p_data_in;
             try { object[] dataIN = (object[])p_data_in; object[] res; int ret = com.ProgramLogin(dataIN, out res, out p_txtError); p_data_out = res; return ret; }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException ex) { p_data_out = (object)0; p_txtError = ex.Message; return 0; }
-            catch (TimeoutException ex) { p_data_out = (object)0; p_txtError = ex.Message; return 0; }
+            catch (CommunicationException ex) { p_data_out = 0; p_txtError = ex.Message; return 0; }
+            catch (TimeoutException ex) { p_data_out = 0; p_txtError = ex.Message; return 0; }
             catch (Exception ex) { throw new COMException(ex.Message); }
         }
         /// <summary>
@@ -176,7 +176,7 @@ namespace KNmNcmovBD
         }
         public int GenerarRMT(object pDataIN)
         {
-            try { object[] indata = (object[])pDataIN; int ret = com.GenerarRMT(indata); return ret; }
+            try { object[] indata = (object[])pDataIN; return com.GenerarRMT(indata); }
             catch (FaultException ex) { throw new COMException(ex.Message); }
             catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + this.Message); }
             catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + this.Message); }
